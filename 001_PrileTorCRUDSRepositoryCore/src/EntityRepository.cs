@@ -34,7 +34,7 @@ namespace PrileTor.CRUDS.Repository.Core {
         }
 
         protected virtual IOrderedQueryable<T> SortRecords(IQueryable<T> query, ICRUD.SearchInput queryObject = null) {
-            return (IOrderedQueryable<T>)query;
+            return query as IOrderedQueryable<T>;
         }
 
         protected virtual IQueryable<T> QueryAllRecords(IQueryable<T> query) {
