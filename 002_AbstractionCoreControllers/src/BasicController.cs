@@ -261,11 +261,11 @@ namespace Abstraction.Core.Controllers
 
         protected virtual string GetUploadPath(string absoluteRootPath = "")
         {
-            var uploadsPath = string.Format("{0}\\uploads\\", absoluteRootPath);
+            var uploadsPath = string.Format("{0}{1}uploads{1}", absoluteRootPath, Path.DirectorySeparatorChar);
             var uploadType = GetUploadType();
             if (uploadType != null)
             {
-                var typedPath = string.Format("{0}\\uploads\\{1}\\", absoluteRootPath, uploadType);
+                var typedPath = string.Format("{0}{1}uploads{1}{2}{1}", absoluteRootPath, Path.DirectorySeparatorChar, uploadType);
                 var uploadsFullPath = Path.GetFullPath(uploadsPath);
                 var typedFullPath = Path.GetFullPath(typedPath);
 

@@ -1,0 +1,6 @@
+namespace Abstraction.Core.Notifiers
+{
+    public class Notifier
+    {
+    }
+}
