@@ -125,7 +125,7 @@ namespace PrileTor.CRUDS.Repository.Core {
             resultObject = this.entitySet.Remove(contentObject).Entity;
             if(this.context.SaveChanges() > 0) {
                 resultObject = this.PostDelete(resultObject);
-                return contentObject;
+                return resultObject;
             } else 
                 return null;
         }
