@@ -1,5 +1,5 @@
 using System;
-using RefRecursion = System.Reflection;
+using System.Reflection;
 using ICRUD = PrileTor.ICRUDS.Standard;
 using System.Collections.Generic;
 
@@ -67,11 +67,11 @@ namespace PrileTor.CRUDS.Repository.Core {
         #endregion
         #region CRUDM 
         protected virtual object CRUDMethod(ICRUD.MethodInput methodInput) {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             null);
@@ -80,11 +80,11 @@ namespace PrileTor.CRUDS.Repository.Core {
         }
 
         protected virtual object CRUDMethod(Object inputObject,ICRUD.MethodInput methodInput) {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             new Object [] {inputObject});
@@ -93,11 +93,11 @@ namespace PrileTor.CRUDS.Repository.Core {
         }
 
         protected virtual T CRUDMethodContent(T contentObject, ICRUD.MethodInput methodInput) {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return (T)this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             new Object [] {contentObject});
@@ -105,11 +105,11 @@ namespace PrileTor.CRUDS.Repository.Core {
                 return null;
         }
         protected virtual List<T> CRUDMethodList(List<T> contentObject, ICRUD.MethodInput methodInput) {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return (List<T>)this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             new Object [] {contentObject});
@@ -117,11 +117,11 @@ namespace PrileTor.CRUDS.Repository.Core {
                 return null;
         }
         protected virtual T CRUDMethodSearchContent(ICRUD.SearchInput inputObject, ICRUD.MethodInput methodInput) {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return (T)this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             new Object [] {inputObject});
@@ -129,11 +129,11 @@ namespace PrileTor.CRUDS.Repository.Core {
                 return null;
         }
         protected virtual List<T> CRUDMethodSearchList(ICRUD.SearchInput contentObject, ICRUD.MethodInput methodInput) {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return (List<T>)this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             new Object [] {contentObject});
@@ -143,11 +143,11 @@ namespace PrileTor.CRUDS.Repository.Core {
 
         protected virtual object MethodSearchObject(ICRUD.SearchInput inputObject, ICRUD.MethodInput methodInput)
         {
-            RefRecursion.MemberInfo memberInfo = this.GetType()
+            MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
                 return this.GetType().InvokeMember(methodInput.Target,
-                                            RefRecursion.BindingFlags.InvokeMethod,
+                                            BindingFlags.InvokeMethod,
                                             null,
                                             this,
                                             new Object [] {inputObject});
