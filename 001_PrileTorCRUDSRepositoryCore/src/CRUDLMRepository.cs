@@ -128,7 +128,7 @@ namespace PrileTor.CRUDS.Repository.Core {
             } else
                 return null;
         }
-        protected virtual List<T> CRUDMethodSearchList(ICRUD.SearchInput contentObject, ICRUD.MethodInput methodInput) {
+        protected virtual List<T> CRUDMethodSearchList(ICRUD.SearchInput inputObject, ICRUD.MethodInput methodInput) {
             MemberInfo memberInfo = this.GetType()
             .GetMethod(methodInput.Target);
             if (memberInfo != null) {
@@ -136,7 +136,7 @@ namespace PrileTor.CRUDS.Repository.Core {
                                             BindingFlags.InvokeMethod,
                                             null,
                                             this,
-                                            new Object [] {contentObject});
+                                            new Object [] {inputObject});
             } else
                 return null;
         }
