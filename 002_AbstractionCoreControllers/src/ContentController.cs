@@ -116,7 +116,7 @@ namespace Abstraction.Core.Controllers
             var responseObject = JsonConvert.DeserializeObject<T>(originalJSON);
 
             var _result = new ResultObject<T>(responseObject, localeEnabled ? _localeErrors : errors, authorizationCode);
-            return Json(_result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, MaxDepth = 2 }); ;
+            return Json(_result, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, MaxDepth = 2 });
         }
 
         protected JsonResult GetObjectResultWithException(T objectResult, Exception ex, string field = "", bool loadStandardExceptionMessage = false, string authorizationCode = "")
