@@ -249,10 +249,7 @@ namespace Abstraction.Core.Controllers
         {
             if (Request.Form != null)
             {
-                var uploadType = new Microsoft.Extensions.Primitives.StringValues(string.Empty);
-                var IsUploadType = Request.Form.TryGetValue("uploadType", out uploadType);
-
-                if (IsUploadType == true)
+                if (Request.Form.TryGetValue("uploadType", out var uploadType))
                     return uploadType;
             }
 
