@@ -27,7 +27,7 @@ namespace Abstraction.Core.Controllers
         {
             RootPath = string.Empty;
             // The limit is stored in kilobytes and multiplied by 1024 when checked.
-            FileLengthLimit = 1 * 1024; // Convered to Kilobytes
+            FileLengthLimit = 1 * 1024; // Converted to kilobytes
             FilesExtensionsLimit = new[] { ".jpg", ".png" };
             // MessageNotifier is static, so every controller construction replaces the single
             // shared instance.
@@ -298,7 +298,7 @@ namespace Abstraction.Core.Controllers
                 if (file != null && file.Length > 0)
                 {
                     // FileLengthLimit is in kilobytes, so the byte limit is 1024 times it; with
-                    // the default of 1, files up to 1024 bytes pass and 1025 bytes fails.
+                    // the default of 1024, files up to 1048576 bytes pass and 1048577 bytes fails.
                     if (file.Length <= 1024 * this.FileLengthLimit)
                     {
                         var extension = Path.GetExtension(file.FileName);
